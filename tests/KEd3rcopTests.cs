@@ -163,7 +163,7 @@ namespace KEd3rcopBD.Tests
             servidor.Host = AppServer.Program.Iniciar(servidor.Puerto);
             int cuantos;
             object parametros = System.DBNull.Value;
-            object filas = cliente.AS_GetRecords("reintento", -1, out cuantos, 0, "", ref parametros, ref propietario);
+            cliente.AS_GetRecords("reintento", -1, out cuantos, 0, "", ref parametros, ref propietario);
             Assert.Equal(2, cuantos);
         }
 
