@@ -24,9 +24,8 @@ namespace AppServer
 
         public static void Main(string[] args)
         {
-            int puerto = int.Parse(args[0]);
-            Iniciar(puerto);
-            Console.WriteLine("AppServer escuchando en net.tcp://127.0.0.1:{0}/IKEd3rcopWCF (Ctrl+C para terminar)", puerto);
+            ServiceHost host = Iniciar(int.Parse(args[0]));
+            Console.WriteLine("AppServer escuchando en {0} (Ctrl+C para terminar)", host.Description.Endpoints[0].Address);
             System.Threading.Thread.Sleep(System.Threading.Timeout.Infinite);
         }
     }

@@ -76,6 +76,11 @@ namespace AppServer
             {
                 throw new FaultException("Proveedor desconocido: " + nombre);
             }
+            return Citar(nombre);
+        }
+
+        private static string Citar(string nombre)
+        {
             return "\"" + nombre.Replace("\"", "\"\"") + "\"";
         }
 
@@ -170,7 +175,7 @@ namespace AppServer
         {
             VerificarSesion();
             string tabla = Proveedor(ProviderName);
-            string primera = "\"" + ((string)Columnas(tabla)[0]).Replace("\"", "\"\"") + "\"";
+            string primera = Citar((string)Columnas(tabla)[0]);
             object[] filas = Ejecutar("SELECT * FROM " + tabla + " WHERE " + primera + " = ? ORDER BY rowid LIMIT 1", new object[] { ((object[])Row)[0] });
             return filas.Length == 0 ? null : filas[0];
         }
