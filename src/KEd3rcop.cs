@@ -77,15 +77,10 @@ namespace KEd3rcopBD
                 }
                 return ret;
             }
-            catch (System.TimeoutException)
+            catch (System.TimeoutException e)
             {
-                InicializaServer();
-                object ret = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                if (ret == null)
-                {
-                    return (System.DBNull.Value);
-                }
-                return ret;
+                // The server may have applied the delta already, so it is not sent again.
+                throw new System.Runtime.InteropServices.COMException(e.GetType().FullName + Message);
             }
             catch (System.Exception e)
             {
@@ -297,7 +292,7 @@ namespace KEd3rcopBD
             Set_Appserver(g_valueA, g_valueB);
             // A return of 1 from the service login is treated as failure and surfaced with the
             // service's error text. A communication or timeout failure inside ProgramLogin returns
-            // 0, so the retry then proceeds on the new channel without a successful login.
+            // 1 too, with the exception's text, so no retry proceeds without a successful login.
             if (ProgramLogin(g_data_in, out g_data_out, out g_Txterror) == 1)
             {
                 throw new System.Runtime.InteropServices.COMException(g_Txterror);
@@ -312,8 +307,12 @@ namespace KEd3rcopBD
         {
             g_valueA = valueA;
             g_valueB = valueB;
-            // Replaces the channel without closing the previous one; after this, every wrapper
-            // method talks to the new endpoint.
+            // Aborts the previous channel, which a retry finds broken, and replaces it; after this,
+            // every wrapper method talks to the new endpoint.
+            if (com != null)
+            {
+                ((System.ServiceModel.IClientChannel)com).Abort();
+            }
             com = new ServiceWrapper<ServiceReference.IKEd3rcopWCF>(valueA, valueB).Channel;
         }
 
@@ -368,17 +367,17 @@ namespace KEd3rcopBD
             catch (System.ServiceModel.CommunicationException e)
             {
                 // Connection loss and timeout are reported through the return value and out
-                // parameters instead of a COM error, so InicializaServer's check against 1 does
-                // not throw for them.
+                // parameters instead of a COM error: as a failed login, which InicializaServer's
+                // check against 1 throws for.
                 p_data_out = 0;
                 p_txtError = e.Message;
-                return 0;
+                return 1;
             }
             catch (System.TimeoutException e)
             {
                 p_data_out = 0;
                 p_txtError = e.Message;
-                return 0;
+                return 1;
             }
             catch (System.Exception e)
             {
@@ -573,10 +572,6 @@ namespace KEd3rcopBD
             object[] myD_out1;
             int ret1;
 
-            object[] myD2;
-            object[] myD_out2;
-            int ret2;
-
             try
             {
                 myD = (object[])pDataIN;                
@@ -598,13 +593,10 @@ namespace KEd3rcopBD
                 pDataOUT = myD_out1;
                 return ret1;
             }
-            catch (System.TimeoutException)
+            catch (System.TimeoutException e)
             {
-                InicializaServer();
-                myD2 = (object[])pDataIN;
-                ret2 = com.EjecutarSQL(myD2, out myD_out2, out pStError);
-                pDataOUT = myD_out2;
-                return ret2;
+                // The server may have run the statement already, so it is not sent again.
+                throw new System.Runtime.InteropServices.COMException(e.GetType().FullName + "  " + Message);
             }
             catch (System.Exception e)
             {

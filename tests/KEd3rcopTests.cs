@@ -1,6 +1,7 @@
 using System;
 using System.Net;
 using System.Net.Sockets;
+using System.Reflection;
 using System.Runtime.InteropServices;
 using System.ServiceModel;
 using KEd3rcopBD;
@@ -33,9 +34,10 @@ namespace KEd3rcopBD.Tests
 
     /// <summary>
     /// Every job through KEd3rcop as the COM client drives it. One class: the tests share the
-    /// stand-in's database and host.
+    /// stand-in's database; each opens its own host, as Mono's net.tcp listener can lose a
+    /// connection that comes in while it starts a new accept after earlier sessions.
     /// </summary>
-    public class KEd3rcopTests : IClassFixture<Servidor>, IDisposable
+    public class KEd3rcopTests : IDisposable
     {
         private const string SinSesion = "La sesión no ha iniciado: llame primero a ProgramLogin";
         private Servidor servidor;
@@ -44,9 +46,9 @@ namespace KEd3rcopBD.Tests
         private string error;
         private object propietario;
 
-        public KEd3rcopTests(Servidor servidor)
+        public KEd3rcopTests()
         {
-            this.servidor = servidor;
+            servidor = new Servidor();
             cliente = Conectar();
             Assert.Equal(0, cliente.ProgramLogin(new object[] { "ana" }, out datos, out error));
         }
@@ -54,6 +56,7 @@ namespace KEd3rcopBD.Tests
         public void Dispose()
         {
             cliente.Dispose();
+            servidor.Dispose();
         }
 
         private KEd3rcop Conectar()
@@ -101,6 +104,33 @@ namespace KEd3rcopBD.Tests
             Assert.Equal(new object[] { new object[] { 1L, "uno" }, new object[] { 2L, null } }, (object[])datos);
             Assert.Equal(1, cliente.EjecutarSQL(new object[] { "SELEC nada" }, out datos, out error));
             Assert.Contains("syntax error", error);
+        }
+
+        /// <summary>
+        /// A new session whose calls time out after half a second.
+        /// </summary>
+        private KEd3rcop Apurado()
+        {
+            KEd3rcop nuevo = Conectar();
+            Assert.Equal(0, nuevo.ProgramLogin(new object[] { "luis" }, out datos, out error));
+            IContextChannel canal = (IContextChannel)typeof(KEd3rcop).GetField("com", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(nuevo);
+            canal.OperationTimeout = TimeSpan.FromMilliseconds(500);
+            return nuevo;
+        }
+
+        [Fact]
+        public void TiempoAgotado_EjecutarSQLYAS_ApplyUpdatesNoReenvianElCambio()
+        {
+            Assert.Equal(0, cliente.EjecutarSQL(new object[] { "CREATE TABLE numeros AS WITH RECURSIVE c(x) AS (SELECT 1 UNION ALL SELECT x + 1 FROM c WHERE x < 300) SELECT x FROM c" }, out datos, out error));
+            Assert.Equal(0, cliente.EjecutarSQL(new object[] { "CREATE TABLE lenta (n INTEGER)" }, out datos, out error));
+            Assert.Equal(0, cliente.EjecutarSQL(new object[] { "CREATE TRIGGER lento AFTER INSERT ON lenta BEGIN SELECT count(*) FROM numeros a, numeros b, numeros c WHERE a.x + b.x + c.x > 0; END" }, out datos, out error));
+            Assert.StartsWith("System.TimeoutException", Assert.Throws<COMException>(() => Apurado().EjecutarSQL(new object[] { "INSERT INTO lenta VALUES (1)" }, out datos, out error)).Message);
+            Assert.Equal(0, cliente.EjecutarSQL(new object[] { "SELECT n FROM lenta" }, out datos, out error));
+            Assert.Equal(new object[] { new object[] { 1L } }, (object[])datos);
+            int errores;
+            Assert.StartsWith("System.TimeoutException", Assert.Throws<COMException>(() => Apurado().AS_ApplyUpdates("lenta", new object[] { new object[] { 2 } }, -1, out errores, ref propietario)).Message);
+            Assert.Equal(0, cliente.EjecutarSQL(new object[] { "SELECT n FROM lenta ORDER BY n" }, out datos, out error));
+            Assert.Equal(new object[] { new object[] { 1L }, new object[] { 2L } }, (object[])datos);
         }
 
         [Fact]
