@@ -354,9 +354,8 @@ namespace KEd3rcopBD
                 // Stored before the call so InicializaServer can log in again with the same data,
                 // even if this attempt throws.
                 g_data_in = p_data_in;
-                object[] myD = (object[])p_data_in;
                 object[] myD_out;
-                int ret = com.ProgramLogin(myD, out myD_out, out p_txtError);
+                int ret = com.ProgramLogin((object[])p_data_in, out myD_out, out p_txtError);
                 p_data_out = myD_out;
                 return ret;
             }
@@ -484,9 +483,8 @@ namespace KEd3rcopBD
         {
             try
             {
-                object[] myD = (object[])pArrPrograma;
                 object[] myD_out;
-                com.BuscarPathProgramaArreglo(myD, pStParams, pStTipUsua, pStCodUsua, out myD_out);
+                com.BuscarPathProgramaArreglo((object[])pArrPrograma, pStParams, pStTipUsua, pStCodUsua, out myD_out);
                 pDataOUT = myD_out;
             }
             catch (System.ServiceModel.FaultException e)
@@ -512,9 +510,7 @@ namespace KEd3rcopBD
         {
             try
             {
-                object[] myD = (object[])pDataIN;
-                int ret = com.GenerarRMT(myD);
-                return ret;
+                return com.GenerarRMT((object[])pDataIN);
             }
             catch (System.ServiceModel.FaultException e)
             {
@@ -539,8 +535,7 @@ namespace KEd3rcopBD
         {
             try
             {
-                object[] myD = (object[])pDataIN;
-                com.AsignaEmpresa(myD);
+                com.AsignaEmpresa((object[])pDataIN);
             }
             catch (System.ServiceModel.FaultException e)
             {
@@ -562,20 +557,13 @@ namespace KEd3rcopBD
 
         public int EjecutarSQL(object pDataIN, out object pDataOUT, out string pStError)
         {
-            object[] myD;
             object[] myD_out;            
             int ret;
-           
-            // Separate locals per branch keep each attempt's outputs independent; the retry casts
-            // pDataIN again and overwrites pStError and pDataOUT.
-            object[] myD1;
-            object[] myD_out1;
-            int ret1;
 
+            // The retry casts pDataIN again and overwrites pStError and pDataOUT.
             try
             {
-                myD = (object[])pDataIN;                
-                ret = com.EjecutarSQL(myD, out myD_out, out pStError);
+                ret = com.EjecutarSQL((object[])pDataIN, out myD_out, out pStError);
                 pDataOUT = myD_out;
                 return ret;
             }
@@ -588,10 +576,9 @@ namespace KEd3rcopBD
                 // After re-login the same statement is sent again, so a statement that reached the
                 // server before the connection dropped may run twice.
                 InicializaServer();
-                myD1 = (object[])pDataIN;
-                ret1 = com.EjecutarSQL(myD1, out myD_out1, out pStError);
-                pDataOUT = myD_out1;
-                return ret1;
+                ret = com.EjecutarSQL((object[])pDataIN, out myD_out, out pStError);
+                pDataOUT = myD_out;
+                return ret;
             }
             catch (System.TimeoutException e)
             {
