@@ -45,8 +45,8 @@ namespace KEd3rcopBD
         private object g_data_in;
         private object g_data_out;
         private string g_Txterror;
-        private string g_valueA;
-        private string g_valueB;
+        private string g_servidor;
+        private string g_puerto;
         
         public object AS_ApplyUpdates(string ProviderName, object Delta, int MaxErrors, out int ErrorCount, ref object OwnerData)
         {
@@ -289,7 +289,7 @@ namespace KEd3rcopBD
             // Re-login replays the endpoint values and login data captured by the last
             // Set_Appserver and ProgramLogin calls, so both must have run at least once before any
             // retry path can work.
-            Set_Appserver(g_valueA, g_valueB);
+            Set_Appserver(g_servidor, g_puerto);
             // A return of 1 from the service login is treated as failure and surfaced with the
             // service's error text. A communication or timeout failure inside ProgramLogin returns
             // 1 too, with the exception's text, so no retry proceeds without a successful login.
@@ -305,8 +305,8 @@ namespace KEd3rcopBD
         /// </summary>
         public void Set_Appserver(String valueA, String valueB)
         {
-            g_valueA = valueA;
-            g_valueB = valueB;
+            g_servidor = valueA;
+            g_puerto = valueB;
             // Aborts the previous channel, which a retry finds broken, and replaces it; after this,
             // every wrapper method talks to the new endpoint.
             if (com != null)
